@@ -61,12 +61,15 @@ namespace WPFSoundVisualizationLib
         private const int BarCount = 32;
         private readonly float[] fftData = new float[2048];
         private readonly double[] bars = new double[BarCount];
+        private readonly int[] edges = new int[BarCount + 1]; // the FFT bins where the bars meet
         private readonly DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(40) };
         private ISpectrumPlayer player;
 
         public void RegisterSoundPlayer(ISpectrumPlayer soundPlayer)
         {
             player = soundPlayer;
+            for (int i = 0; i <= BarCount; i++)
+                edges[i] = player.GetFFTFrequencyIndex((int)(20 * Math.Pow(1000, (double)i / BarCount)));
             timer.Tick += Timer_Tick;
             timer.Start();
         }
@@ -76,10 +79,8 @@ namespace WPFSoundVisualizationLib
             bool hasData = player.IsPlaying && player.GetFFTData(fftData);
             for (int i = 0; i < BarCount; i++)
             {
-                int low = player.GetFFTFrequencyIndex((int)(20 * Math.Pow(1000, (double)i / BarCount)));
-                int high = player.GetFFTFrequencyIndex((int)(20 * Math.Pow(1000, (double)(i + 1) / BarCount)));
                 float peak = 0;
-                for (int k = low; hasData && k <= high; k++) peak = Math.Max(peak, fftData[k]);
+                for (int k = edges[i]; hasData && k <= edges[i + 1]; k++) peak = Math.Max(peak, fftData[k]);
                 bars[i] = Math.Min(peak, 1);
             }
             InvalidateVisual();

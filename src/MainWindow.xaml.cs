@@ -46,7 +46,7 @@ namespace FreeVoiceChanger
 			ADSPEngine engine = ADSPEngine.Instance;
 
 			// Wire up the engine to the UI
-            engine.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(ADSPEnginePropertyChanged);
+            engine.PropertyChanged += ADSPEnginePropertyChanged;
 			LoadExpressionDarkTheme();
 
 			// Wire the engine to the Visualization controls
@@ -114,11 +114,8 @@ namespace FreeVoiceChanger
             waitForm.Show ();
             waitForm.Refresh();
             ADSPEngine.Instance.OpenFile(openDialog.FileName);
-            string filename;
-            int length;
-
-            length = openDialog.FileName.LastIndexOf('\\') + 1;
-            filename = openDialog.FileName.Substring(length, openDialog.FileName.Length - length);
+            int nameStart = openDialog.FileName.LastIndexOf('\\') + 1;
+            string filename = openDialog.FileName.Substring(nameStart, openDialog.FileName.Length - nameStart);
         
             this.Title = "Free Voice Changer - " + filename;
             waitForm.Hide();
@@ -252,21 +249,19 @@ namespace FreeVoiceChanger
         /// </summary>
         private void trackBarSpeed_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            double val = e.NewValue;
-            int iVal = (int)val;
-            
+            int step = (int)e.NewValue;
 
-            double v;
-            if (iVal >= 8)
+            double speed;
+            if (step >= 8)
             {
-                v = 1.0 + (0.25 * (iVal - 8));
+                speed = 1.0 + (0.25 * (step - 8));
             }
             else
             {
-                v = (1.0 / (3.0 - (0.25 * iVal)));
+                speed = (1.0 / (3.0 - (0.25 * step)));
             }
-            ADSPEngine.Instance.setSpeed((float)v);
-            lblSpeed.Content = string.Format("Speed: {0}%", (int)((v * 100.0F)));        
+            ADSPEngine.Instance.setSpeed((float)speed);
+            lblSpeed.Content = string.Format("Speed: {0}%", (int)(speed * 100.0F));        
 
             if (!ADSPEngine.Instance.CanPlay) return;
 
@@ -346,13 +341,12 @@ namespace FreeVoiceChanger
         /// </summary>
         private void trackBarVolume_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            double val = e.NewValue;
-            float v = (float)val;
-            
+            float volume = (float)e.NewValue;
+
             if (ADSPEngine.Instance.IsPlaying)
             {
-                ADSPEngine.Instance.setVolume(v);
-                lblVolume.Content = string.Format("{0}%", (int)v);
+                ADSPEngine.Instance.setVolume(volume);
+                lblVolume.Content = string.Format("{0}%", (int)volume);
             }
         }
 

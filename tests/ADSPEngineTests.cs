@@ -9,7 +9,7 @@ using Xunit;
 namespace FreeVoiceChanger.Tests
 {
     /// <summary>
-    /// The jobs that MainWindow drives through ADSPEngine, on the native stand-in
+    /// What MainWindow drives through ADSPEngine, on the native stand-in
     /// </summary>
     public class ADSPEngineTests
     {
